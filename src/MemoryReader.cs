@@ -10,7 +10,6 @@ namespace RbService;
 public class MemoryReader
 {
     private const int ProcessVmRead = 0x0010;
-    private const int ProcessQueryInformation = 0x0400;
 
     [DllImport("kernel32.dll", SetLastError = true)]
     private static extern nint OpenProcess(int dwDesiredAccess, bool bInheritHandle, int dwProcessId);
@@ -28,7 +27,7 @@ public class MemoryReader
     public MemoryReader(Process process)
     {
         _process = process;
-        _handle = OpenProcess(ProcessVmRead | ProcessQueryInformation, false, process.Id);
+        _handle = OpenProcess(ProcessVmRead, false, process.Id);
     }
 
     ~MemoryReader()

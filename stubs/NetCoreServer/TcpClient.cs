@@ -17,14 +17,15 @@ public class TcpClient
     private bool _connecting;
     private bool _sending;
 
-    public string Address { get; }
-    public int Port { get; }
+    private readonly string _address;
+    private readonly int _port;
+
     public bool IsConnected { get; private set; }
 
     public TcpClient(string address, int port)
     {
-        Address = address;
-        Port = port;
+        _address = address;
+        _port = port;
     }
 
     /// <summary>
@@ -49,7 +50,7 @@ public class TcpClient
     {
         try
         {
-            await socket.ConnectAsync(Address, Port);
+            await socket.ConnectAsync(_address, _port);
         }
         catch (Exception e) when (e is SocketException or ObjectDisposedException)
         {
@@ -85,7 +86,9 @@ public class TcpClient
         }
         catch (SocketException e)
         {
-            OnError(e.SocketErrorCode);
+            // Not an error where Disconnect closed the socket.
+            if (IsConnected)
+                OnError(e.SocketErrorCode);
         }
         catch (ObjectDisposedException)
         {
@@ -130,6 +133,7 @@ public class TcpClient
     /// </summary>
     public bool SendAsync(string text)
     {
+        Socket socket;
         lock (_lock)
         {
             if (!IsConnected)
@@ -138,8 +142,9 @@ public class TcpClient
             if (_sending)
                 return true;
             _sending = true;
+            socket = _socket!;
         }
-        _ = SendPendingAsync(_socket!);
+        _ = SendPendingAsync(socket);
         return true;
     }
 
