@@ -13,13 +13,13 @@ public class PipeConnection<T>
 
     public string PipeName { get; }
     internal NamedPipeServerStream Stream { get; }
-    internal StreamWriter Writer { get; }
+    private readonly StreamWriter _writer;
 
     internal PipeConnection(string pipeName, NamedPipeServerStream stream)
     {
         PipeName = pipeName;
         Stream = stream;
-        Writer = new StreamWriter(stream, new UTF8Encoding(false)) { NewLine = "\n" };
+        _writer = new StreamWriter(stream, new UTF8Encoding(false)) { NewLine = "\n" };
     }
 
     internal async Task WriteLineAsync(string line)
@@ -27,8 +27,8 @@ public class PipeConnection<T>
         await _writeLock.WaitAsync();
         try
         {
-            await Writer.WriteLineAsync(line);
-            await Writer.FlushAsync();
+            await _writer.WriteLineAsync(line);
+            await _writer.FlushAsync();
         }
         finally
         {
@@ -43,7 +43,7 @@ public class PipeServer<T> : IAsyncDisposable
     private readonly CancellationTokenSource _stop = new();
     private Task? _listening;
 
-    public string PipeName { get; }
+    private readonly string _pipeName;
 
     /// <summary>
     /// Set on Windows by AllowUsersReadWrite; null keeps the default access.
@@ -57,7 +57,7 @@ public class PipeServer<T> : IAsyncDisposable
 
     public PipeServer(string pipeName)
     {
-        PipeName = pipeName;
+        _pipeName = pipeName;
     }
 
     /// <summary>
@@ -73,9 +73,9 @@ public class PipeServer<T> : IAsyncDisposable
     {
         const PipeOptions options = PipeOptions.Asynchronous;
         if (OperatingSystem.IsWindows() && PipeSecurity != null)
-            return NamedPipeServerStreamAcl.Create(PipeName, PipeDirection.InOut,
+            return NamedPipeServerStreamAcl.Create(_pipeName, PipeDirection.InOut,
                 NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, options, 0, 0, PipeSecurity);
-        return new NamedPipeServerStream(PipeName, PipeDirection.InOut,
+        return new NamedPipeServerStream(_pipeName, PipeDirection.InOut,
             NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, options);
     }
 
@@ -100,7 +100,7 @@ public class PipeServer<T> : IAsyncDisposable
                 continue;
             }
 
-            var connection = new PipeConnection<T>(PipeName, stream);
+            var connection = new PipeConnection<T>(_pipeName, stream);
             lock (_connections)
                 _connections.Add(connection);
             ClientConnected?.Invoke(this, new ConnectionEventArgs<T>(connection));

@@ -74,12 +74,14 @@ public static class ZeroconfResolver
             foreach (var instance in records.OfType<PTRRecord>().Where(r => r.Name == serviceType).Select(r => r.DomainName).Distinct())
             {
                 var srv = records.OfType<SRVRecord>().FirstOrDefault(r => r.Name == instance);
+                if (srv == null)
+                    continue;
                 // An IPv4 address is taken before an IPv6 one.
                 var address = records.OfType<AddressRecord>()
-                    .Where(r => srv != null && r.Name == srv.Target)
+                    .Where(r => r.Name == srv.Target)
                     .OrderBy(r => r.Address.AddressFamily == AddressFamily.InterNetwork ? 0 : 1)
                     .FirstOrDefault();
-                if (srv == null || address == null)
+                if (address == null)
                     continue;
                 var displayName = instance.Labels[0];
                 hosts.Add(new ZeroconfHost(displayName, address.Address.ToString(),
