@@ -620,14 +620,14 @@ namespace RbService
                     Deck3Playing = new Pointer(new List<int>()
                     {
                     71653904,
-                    310,
+                    304,
                     664,
                     });
 
                     Deck4Playing = new Pointer(new List<int>()
                     {
                     71653904,
-                    324,
+                    312,
                     664,
                     });
 

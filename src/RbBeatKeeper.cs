@@ -22,7 +22,7 @@ namespace RbService
             set
             {
                 // Mark as changed if the new value differs from the current value.
-                if (!(_value?.Equals(value) ?? false))
+                if (!EqualityComparer<T>.Default.Equals(_value, value))
                 {
                     _changed = true;
                 }

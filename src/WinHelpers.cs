@@ -26,16 +26,20 @@ internal class WinHelpers
         IntPtr buffer;
         int strLen;
         string username = "SYSTEM";
-        if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out buffer, out strLen) && strLen > 1)
+        if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out buffer, out strLen))
         {
-            username = Marshal.PtrToStringAnsi(buffer);
-            // Each buffer returned by the query must be released with WTSFreeMemory.
+            // Each buffer returned by the query must be released with WTSFreeMemory, also one
+            // that holds only the terminating null.
+            var named = strLen > 1;
+            if (named)
+                username = Marshal.PtrToStringAnsi(buffer);
             WTSFreeMemory(buffer);
-            if (prependDomain)
+            if (named && prependDomain)
             {
-                if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSDomainName, out buffer, out strLen) && strLen > 1)
+                if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSDomainName, out buffer, out strLen))
                 {
-                    username = Marshal.PtrToStringAnsi(buffer) + "\\" + username;
+                    if (strLen > 1)
+                        username = Marshal.PtrToStringAnsi(buffer) + "\\" + username;
                     WTSFreeMemory(buffer);
                 }
             }

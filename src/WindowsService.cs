@@ -107,11 +107,13 @@ public class WindowsService : BackgroundService
                     ssPort = settings?.SoundSwitchIPPort;
                 }
 
-                // Both address and port are needed; otherwise this attempt is skipped and the loop
-                // waits for the next one.
-                if (ssIPAddress != null && ssPort != null)
+                // Both address and port are needed, and a search cancelled during discovery makes
+                // no client; otherwise this attempt is skipped and the loop waits for the next one.
+                if (ssIPAddress != null && ssPort != null && !token.IsCancellationRequested)
                 {
                     Log.Logger.Information("OS2L connecting to {0}:{1}", ssIPAddress, ssPort);
+                    // The client being replaced is closed, so its socket is not left open.
+                    _client?.Disconnect();
                     _client = new OS2LClient(ssIPAddress, ssPort.Value);
                     // ConnectAsync returns a bool here and is not awaited.
                     connected = _client.ConnectAsync();
@@ -434,6 +436,11 @@ public class WindowsService : BackgroundService
                     Log.Logger.Information("Received SoundSwitch disconnection request");
                     localCancelToken?.Cancel();
                     _client?.Disconnect();
+                    // A search with no client yet raises no disconnect event, so it is sent here.
+                    if (_soundSwitchStatus == ConnectionStatus.Connecting)
+                    {
+                        OS2L_OnDisconnect();
+                    }
                 }
 
                 if (args.Message == "send_initial")
