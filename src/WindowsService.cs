@@ -34,7 +34,7 @@ public class WindowsService : BackgroundService
     /// Returns a host only when discovery finds exactly one OS2L service; none or several both give
     /// null, so the caller retries.
     /// </summary>
-    public async Task<IZeroconfHost?> ProbeForNetworkPrinters()
+    public async Task<IZeroconfHost?> ProbeForSoundSwitch()
     {
         // Browses for the OS2L service type, with two retries and a two second scan window each
         // time.
@@ -80,7 +80,7 @@ public class WindowsService : BackgroundService
                 // the IP and port from settings are used.
                 if (!(settings?.SoundSwitchConnectionMode ?? false))
                 {
-                    var ssHost = await ProbeForNetworkPrinters();
+                    var ssHost = await ProbeForSoundSwitch();
                     try
                     {
                         // Service keys are the host display name plus the full service type; a
