@@ -190,7 +190,7 @@ public class WindowsService : BackgroundService
     public async Task<System.Diagnostics.Process> GetRekordboxProcess(CancellationToken token)
     {
         var backoff = 10000;
-        var max = 5;
+        var attemptsLeft = 5;
         while (true)
         {
             token.ThrowIfCancellationRequested();
@@ -204,8 +204,8 @@ public class WindowsService : BackgroundService
             catch (IndexOutOfRangeException)
             {
                 Log.Logger.Information("No Rekordbox instance found. Retrying in {0} seconds", backoff / 1000.0);
-                max--;
-                if (max <= 0)
+                attemptsLeft--;
+                if (attemptsLeft <= 0)
                 {
                     throw new OperationCanceledException();
                 }
@@ -316,12 +316,12 @@ public class WindowsService : BackgroundService
 
             Log.Logger.Information("Service starting");
             // 16666.67 µs gives about 60 updates per second.
-            var _interval = TimeSpan.FromMicroseconds(16666.666666666668);
+            var interval = TimeSpan.FromMicroseconds(16666.666666666668);
             var sendInitial = true;
 
             // This source cancels only the SoundSwitch search; it is replaced each time a
             // reconnect is requested.
-            var localCancelToken = new CancellationTokenSource();
+            var localCancelSource = new CancellationTokenSource();
 
             var midiClock = new MIDIClock(0, 1);
             var settings = Settings.LoadSettings();
@@ -343,7 +343,7 @@ public class WindowsService : BackgroundService
                     _client.OnDisconnect += OS2L_OnDisconnect;
                     _client.OnConnect += OS2L_OnConnect;
                 }
-            }, localCancelToken.Token);
+            }, localCancelSource.Token);
 
             var process = await GetRekordboxProcess(stoppingToken);
 
@@ -351,7 +351,7 @@ public class WindowsService : BackgroundService
 
             var stopwatch = new System.Diagnostics.Stopwatch();
             stopwatch.Start();
-            long lastMillis = 0;
+            long lastTicks = 0;
 
             long lastUpdateNumber = 0;
 
@@ -419,8 +419,8 @@ public class WindowsService : BackgroundService
                     Log.Logger.Information("Received SoundSwitch connection request");
                     // Cancels any search still running before starting a new one, so two loops
                     // never replace _client at the same time.
-                    localCancelToken?.Cancel();
-                    localCancelToken = new CancellationTokenSource();
+                    localCancelSource?.Cancel();
+                    localCancelSource = new CancellationTokenSource();
                     ConnectSoundSwitch(settings, () =>
                     {
                         if (_client != null)
@@ -428,13 +428,13 @@ public class WindowsService : BackgroundService
                             _client.OnDisconnect += OS2L_OnDisconnect;
                             _client.OnConnect += OS2L_OnConnect;
                         }
-                    }, localCancelToken.Token);
+                    }, localCancelSource.Token);
                 }
 
                 if (args.Message == "disconnect_soundswitch")
                 {
                     Log.Logger.Information("Received SoundSwitch disconnection request");
-                    localCancelToken?.Cancel();
+                    localCancelSource?.Cancel();
                     _client?.Disconnect();
                     // A search with no client yet raises no disconnect event, so it is sent here.
                     if (_soundSwitchStatus == ConnectionStatus.Connecting)
@@ -486,12 +486,12 @@ public class WindowsService : BackgroundService
 
             while (!stoppingToken.IsCancellationRequested)
             {
-                var nextExecutionTime = DateTime.UtcNow + _interval;
+                var nextExecutionTime = DateTime.UtcNow + interval;
 
                 // Elapsed time since the last tick in Stopwatch ticks divided by 10. This equals
                 // microseconds only when the Stopwatch frequency is 10 MHz.
-                var delta = (stopwatch.ElapsedTicks - lastMillis) / 10;
-                lastMillis = stopwatch.ElapsedTicks;
+                var delta = (stopwatch.ElapsedTicks - lastTicks) / 10;
+                lastTicks = stopwatch.ElapsedTicks;
 
                 lastUpdateNumber++;
 
@@ -510,7 +510,7 @@ public class WindowsService : BackgroundService
                 {
                     // Stops the SoundSwitch search and then the whole host; the break skips the
                     // remaining sends.
-                    localCancelToken.Cancel();
+                    localCancelSource.Cancel();
                     _lifetime.StopApplication();
                     Log.Logger.Information("Rekordbox process has exited, terminating service.");
                     break;
