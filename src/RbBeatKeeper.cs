@@ -163,8 +163,8 @@ namespace RbService
 
             _state = new RbState(rb);
 
-            NTAccount f = new NTAccount(WinHelpers.GetUsername(rb.SessionId, true));
-            string strSid = ((SecurityIdentifier)f.Translate(typeof(SecurityIdentifier))).ToString();
+            NTAccount account = new NTAccount(WinHelpers.GetUsername(rb.SessionId, true));
+            string strSid = ((SecurityIdentifier)account.Translate(typeof(SecurityIdentifier))).ToString();
             var appdata = WinHelpers.GetRoamingAppData(strSid);
             
             if (appdata == null)
