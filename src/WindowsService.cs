@@ -532,17 +532,17 @@ public class WindowsService : BackgroundService
                     SendDeckSong(2, rbBeatKeeper);
                 }
 
-                if (rbBeatKeeper.Deck1Playing!.Changed || sendInitial)
+                if (rbBeatKeeper.Deck1Playing.Changed || sendInitial)
                 {
                     SendDeckPlayState(1, rbBeatKeeper);
                 }
 
-                if (rbBeatKeeper.Deck2Playing!.Changed || sendInitial)
+                if (rbBeatKeeper.Deck2Playing.Changed || sendInitial)
                 {
                     SendDeckPlayState(2, rbBeatKeeper);
                 }
 
-                if (rbBeatKeeper.Deck1Level!.Changed || sendInitial)
+                if (rbBeatKeeper.Deck1Level.Changed || sendInitial)
                 {
                     Log.Logger.Debug("Deck1 level state changed: {0}", rbBeatKeeper.Deck1Level.Value);
                     // Deck 1 values are mirrored to OS2L decks 3 and 4, so a lighting setup that
@@ -567,7 +567,7 @@ public class WindowsService : BackgroundService
                     });
                 }
 
-                if (rbBeatKeeper.Deck2Level!.Changed || sendInitial)
+                if (rbBeatKeeper.Deck2Level.Changed || sendInitial)
                 {
                     Log.Logger.Debug("Deck2 level state changed: {0}", rbBeatKeeper.Deck2Level.Value);
                     SendPacket(new DoubleOS2L
@@ -578,7 +578,7 @@ public class WindowsService : BackgroundService
                     });
                 }
 
-                if (rbBeatKeeper.CrossfaderLevel!.Changed || sendInitial)
+                if (rbBeatKeeper.CrossfaderLevel.Changed || sendInitial)
                 {
                     Log.Logger.Debug("Crossfader level state changed: {0}", rbBeatKeeper.CrossfaderLevel.Value.ToString("0.######"));
                     SendPacket(new DoubleOS2L
@@ -589,7 +589,7 @@ public class WindowsService : BackgroundService
                     });
                 }
 
-                if (rbBeatKeeper.Deck1BPM!.Changed || sendInitial)
+                if (rbBeatKeeper.Deck1BPM.Changed || sendInitial)
                 {
                     Log.Logger.Debug("Deck1 BPM state changed: {0}", rbBeatKeeper.Deck1BPM.Value);
                     SendPacket(new DoubleOS2L
@@ -612,7 +612,7 @@ public class WindowsService : BackgroundService
                     });
                 }
 
-                if (rbBeatKeeper.Deck2BPM!.Changed || sendInitial)
+                if (rbBeatKeeper.Deck2BPM.Changed || sendInitial)
                 {
                     Log.Logger.Debug("Deck2 BPM state changed: {0}", rbBeatKeeper.Deck2BPM.Value);
                     SendPacket(new DoubleOS2L
@@ -625,13 +625,13 @@ public class WindowsService : BackgroundService
 
                 // Position is sent every tick while the deck plays, and when paused only after a
                 // seek; an empty deck sends nothing except on the first tick.
-                if (((rbBeatKeeper.Deck1Playing!.Value && rbBeatKeeper.Deck1Song.Value != null)
+                if (((rbBeatKeeper.Deck1Playing.Value && rbBeatKeeper.Deck1Song.Value != null)
                      || rbBeatKeeper.Deck1Time.PeekChanged && rbBeatKeeper.Deck1Song.Value != null) || sendInitial)
                 {
                     SendDeckPosition(1, rbBeatKeeper);
                 }
 
-                if (((rbBeatKeeper.Deck2Playing!.Value && rbBeatKeeper.Deck2Song.Value != null)
+                if (((rbBeatKeeper.Deck2Playing.Value && rbBeatKeeper.Deck2Song.Value != null)
                      || rbBeatKeeper.Deck2Time.PeekChanged && rbBeatKeeper.Deck2Song.Value != null) || sendInitial)
                 {
                     SendDeckPosition(2, rbBeatKeeper);
