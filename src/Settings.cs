@@ -18,8 +18,7 @@ namespace RbService
             {
                 string settingsJson = File.ReadAllText(settingsPath);
                 // An empty or "null" JSON document deserializes to null as well.
-                SettingsModel? settings = JsonConvert.DeserializeObject<SettingsModel>(settingsJson);
-                return settings;
+                return JsonConvert.DeserializeObject<SettingsModel>(settingsJson);
             }
             catch (FileNotFoundException)
             {

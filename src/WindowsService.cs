@@ -198,8 +198,7 @@ public class WindowsService : BackgroundService
             {
                 // An empty process list throws IndexOutOfRangeException, which drives the retry
                 // path. Only the first match is used if several exist.
-                var p = System.Diagnostics.Process.GetProcessesByName("rekordbox")[0];
-                return p;
+                return System.Diagnostics.Process.GetProcessesByName("rekordbox")[0];
             }
             catch (IndexOutOfRangeException)
             {
