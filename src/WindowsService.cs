@@ -115,13 +115,14 @@ public class WindowsService : BackgroundService
                     // The client being replaced is closed, so its socket is not left open.
                     _client?.Disconnect();
                     _client = new OS2LClient(ssIPAddress, ssPort.Value);
+                    // The callback wires up the connect and disconnect handlers on the new client
+                    // before connecting, as the connection can complete before ConnectAsync
+                    // returns.
+                    callback();
                     // ConnectAsync returns a bool here and is not awaited.
                     connected = _client.ConnectAsync();
                     if (connected)
                     {
-                        // The callback wires up the connect and disconnect handlers only after a
-                        // successful connection, so they go onto the new client.
-                        callback();
                         return;
                     }
                     else
